@@ -1,0 +1,14 @@
+namespace Launcher.Controls.Pages
+{
+    using System.Windows.Controls;
+    public partial class Connections : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent loads the XAML and wires up the GameSound and GameUI boxes.
+        /// </summary>
+        public Connections()
+        {
+            InitializeComponent();
+        }
+    }
+}
