@@ -1,6 +1,6 @@
 namespace Launcher.Models
 {
-    using Launcher.Database;
+    using Launcher.Utils.Database;
     using System;
 
     public class DBClientFile

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Windows;
-using Launcher.Database;
+using Launcher.Utils.Database;
 
 namespace Launcher.Models
 {

@@ -63,7 +63,7 @@ namespace Launcher.Utils
             Client?.SetPresence(new RichPresence()
             {
                 Details = "Популярный сервер R2 Online",
-                State = "Присоединяйся!",
+                State = state,
                 Assets = new Assets
                 {
                     LargeImageKey = "logo",

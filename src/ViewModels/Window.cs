@@ -1,14 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Data.SQLite;
 using System.Management;
 using System.Windows;
 using System.Windows.Input;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using Launcher.Models;
 using Launcher.Models.Common;
 using Launcher.Utils;
+using Launcher.Utils.Database;
+using Launcher.Utils.FileManager;
 using Launcher.Utils.Navigation;
 using Launcher.ViewModels.Base;
 
@@ -22,7 +27,87 @@ namespace Launcher.ViewModels {
         /// Hands the window and the optional navigation manager to the base class. When navigation
         /// is omitted, null is passed on as is.
         /// </summary>
-        public Window(MainWindow window, INavigationManager navigation = null) : base(window, navigation) { }
+        public Window(MainWindow window, INavigationManager navigation = null) : base(window, navigation) {
+            LauncherHideApplication = new RelayCommand(o => MainWindow.WindowState = WindowState.Minimized);
+            LauncherCloseApplication = new RelayCommand(o => {
+                DiscordManager.Close();
+                Application.Current.Shutdown();
+            });
+            FullResyncClient = new RelayCommand(o => RunCheck(file => file.FoundClient()));
+            FastResyncClient = new RelayCommand(o => RunCheck(file => {
+                using (var memory = new DatabaseMemory()) {
+                    file.UpdateDatabaseBySize(memory);
+                    memory.Save();
+                }
+            }));
+            ReplayCheckingClient = FastResyncClient;
+            NavigationLink = new RelayCommand(o => System.Diagnostics.Process.Start(o.ToString()));
+            SocialLink = NavigationLink;
+            NewsOpenInBrowser = NavigationLink;
+            ChangeClientType = new RelayCommand(o => {
+                LauncherSettings.ClientType = LauncherSettings.ClientType == "main" ? "pts" : "main";
+                LauncherManager.GameFolder = DatabaseSettings.GetConfig("folder", LauncherSettings.ClientType);
+                TitleChangeClientType = App.GetLangString(LauncherSettings.ClientType == "main" ? "LChangeClientTypeSet" : "LChangeClientTypeUnset");
+            });
+            HoverEnterGridAccountMenuModalWindow = new RelayCommand(o => VisibilityAccountMenu = Visibility.Visible);
+            HoverLeaveGridAccountMenuModalWindow = new RelayCommand(o => VisibilityAccountMenu = Visibility.Hidden);
+            HoverEnterOptionsModalWindow = new RelayCommand(o => VisibilityOptions = Visibility.Visible);
+            HoverLeaveOptionsModalWindow = new RelayCommand(o => VisibilityOptions = Visibility.Hidden);
+            MoreShowNewsEnter = new RelayCommand(o => NewsBlockZIndex = 40);
+            MoreShowNewsLeave = new RelayCommand(o => NewsBlockZIndex = 30);
+            OpenSettingClientWindow = new RelayCommand(o => {
+                ClientProxies = DatabaseSettings.GetProxies();
+                FileProxies = DatabaseSettings.GetProxies();
+                SelectedClientProxy = ClientProxies.FirstOrDefault(proxy => proxy.Active);
+                Navigation.Navigate(new Controls.Pages.Connections());
+            });
+            OpenClientSettings = new RelayCommand(o => {
+                Dictionary<string, string> settings = ClientSettings.GetSettings();
+                NameVideocard = ClientSettings.GetVideocards().FirstOrDefault(card => card.Code == settings["videocard"])?.Name ?? settings["videocard"];
+                ClientSettingResolutionList = GetResolutions();
+                ClientSettingResolution = ClientSettingResolutionList.FirstOrDefault(r => r.Width.ToString() == settings["width"] && r.Height.ToString() == settings["height"]);
+                ClientSettingWindowMode = settings["windowmode"] == "1";
+                Navigation.Navigate(new Controls.Pages.ClientSettings());
+            });
+            OpenClientKitContents = new RelayCommand(o => {
+                SetSoundList = DatabaseSettings.GetSets("sound");
+                SetUIList = DatabaseSettings.GetSets("ui");
+                SelectedSound = SetSoundList.FirstOrDefault(set => set.Active);
+                SelectedUI = SetUIList.FirstOrDefault(set => set.Active);
+                Navigation.Navigate(new Controls.Pages.ClientKitContents());
+            });
+            ShowDebugWindow = new RelayCommand(o => {
+                InBuilding = true;
+                DeviceList = new ObservableCollection<Devices>(ClientSettings.GetVideocards().Select(card => new Devices { Name = card.Name }));
+                InBuilding = false;
+                Navigation.Navigate(new Controls.Pages.Debug());
+            });
+            ChangeAccount = new RelayCommand(o => Navigation.Navigate(new Controls.Pages.Security()));
+            ButtonCancel = new RelayCommand(o => Navigation.Navigate(null));
+            ClientSettingsApply = new RelayCommand(o => {
+                Dictionary<string, string> settings = ClientSettings.GetSettings();
+                if (ClientSettingResolution != null) {
+                    settings["width"] = ClientSettingResolution.Width.ToString();
+                    settings["height"] = ClientSettingResolution.Height.ToString();
+                }
+                settings["windowmode"] = ClientSettingWindowMode ? "1" : "0";
+                ClientSettings.SetSettings(settings);
+                Navigation.Navigate(null);
+            });
+            ClientKitContentsButtonSet = new RelayCommand(o => {
+                if (SelectedSound != null) DatabaseSettings.ActivateSet(SelectedSound);
+                if (SelectedUI != null) DatabaseSettings.ActivateSet(SelectedUI);
+                Navigation.Navigate(null);
+            });
+            ConnectionsButtonSet = new RelayCommand(o => {
+                if (SelectedClientProxy == null) return;
+                SelectedClientProxy.Use();
+                Connection.SetProxyCode(SelectedClientProxy.Id);
+                DatabaseSettings.ActivateProxy(SelectedClientProxy);
+                Navigation.Navigate(null);
+            });
+            DeviceAllDelete = new RelayCommand(o => DeviceList?.Clear());
+        }
 
         #region Свойства
 
@@ -49,6 +134,24 @@ namespace Launcher.ViewModels {
             set => SetProperty(ref _nameVideocard, value);
         }
         private string _nameVideocard = "";
+
+        /// <summary>
+        /// Разрешение из R2.cfg
+        /// </summary>
+        public Resolution ClientSettingResolution {
+            get => _clientSettingResolution;
+            set => SetProperty(ref _clientSettingResolution, value);
+        }
+        private Resolution _clientSettingResolution = null;
+
+        /// <summary>
+        /// Оконный режим из R2.cfg
+        /// </summary>
+        public bool ClientSettingWindowMode {
+            get => _clientSettingWindowMode;
+            set => SetProperty(ref _clientSettingWindowMode, value);
+        }
+        private bool _clientSettingWindowMode = true;
 
         #endregion
 
@@ -881,6 +984,107 @@ namespace Launcher.ViewModels {
         /// Required by INavigationAware. Leaving this view does no work.
         /// </summary>
         public void OnNavigatingFrom() {
+        }
+
+        /// <summary>
+        /// Checks the active account with the API: its login becomes ActiveNickname, a failure
+        /// shows as ErrorMessage.
+        /// </summary>
+        public void CheckActiveAccount() {
+            AccountList account = LauncherManager.AccountManager.GetRegistryActiveAccount();
+            if (account == null)
+                return;
+            var events = new ASyncEvents { SaveToken = true };
+            events.EventStatus += (sender, e) => {
+                if (e.Value.Result) {
+                    ActiveNickname = e.Value.Message;
+                    ErrorMessage = "";
+                } else {
+                    ErrorMessage = e.Value.Message;
+                }
+            };
+            LauncherManager.AccountManager.FetchVerifyToken(account, events);
+        }
+
+        /// <summary>
+        /// Runs a check of the client files on a worker thread, showing its progress layer; when it
+        /// ends without failing, the start layer is shown, otherwise the replay layer.
+        /// </summary>
+        private void RunCheck(Action<FileLocal> check) {
+            var file = new FileLocal();
+            file.Communication += OnCommunication;
+            file.ActionState += OnActionState;
+            ErrorMessage = "";
+            ButtonPlaygameEnabled = false;
+            LayoutStartClient = Visibility.Hidden;
+            LayoutProgressBar = Visibility.Visible;
+            Task.Run(() => check(file)).ContinueWith(task => {
+                if (task.Exception != null) {
+                    ErrorMessage = task.Exception.InnerException.Message;
+                    LayoutProgressBar = Visibility.Hidden;
+                } else if (LayoutProgressBar == Visibility.Visible) {
+                    LayoutStartClient = Visibility.Visible;
+                }
+                ButtonPlaygameEnabled = true;
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
+        /// <summary>
+        /// FileLocal clears its message right after raising the event, so the texts are copied
+        /// before they are shown on the window's dispatcher.
+        /// </summary>
+        private void OnCommunication(object sender, EventArgs<Communication> e) {
+            string system = e.Value.System, text = e.Value.Public, action = e.Value.Action;
+            MainWindow.Dispatcher.BeginInvoke(new Action(() => {
+                if (!string.IsNullOrEmpty(system))
+                    LoggerMessage += system + Environment.NewLine;
+                switch (action) {
+                    case "file":
+                        ActualFileDownload = text;
+                        break;
+                    case "updateTotalProgressBarWithoutDb":
+                        TotalCountBytes = Convert.ToInt64(text);
+                        break;
+                    case "updateProgressBarWithoutDb":
+                        ProgressBarDownloadValue = Convert.ToInt64(text);
+                        break;
+                    case "transferFailed":
+                        ErrorMessage = text;
+                        LayoutProgressBar = Visibility.Hidden;
+                        break;
+                    case "transferSuccess":
+                    case "installSuccess":
+                        ProgressBarDownloadValue = TotalCountBytes;
+                        break;
+                    default:
+                        if (!string.IsNullOrEmpty(text))
+                            LauncherStatusMessage = text;
+                        break;
+                }
+            }));
+        }
+
+        private void OnActionState(object sender, EventArgs<ActionState> e) {
+            long value = e.Value.Value, maxValue = e.Value.MaxValue;
+            MainWindow.Dispatcher.BeginInvoke(new Action(() => {
+                TotalCountBytes = maxValue;
+                ProgressBarDownloadValue = value;
+            }));
+        }
+
+        /// <summary>
+        /// The screen resolutions that the video controllers support.
+        /// </summary>
+        private static ObservableCollection<Resolution> GetResolutions() {
+            var resolutions = new ObservableCollection<Resolution>();
+            using (var searcher = new ManagementObjectSearcher("SELECT HorizontalResolution, VerticalResolution FROM CIM_VideoControllerResolution")) {
+                foreach (ManagementObject obj in searcher.Get()) {
+                    int width = Convert.ToInt32(obj["HorizontalResolution"]), height = Convert.ToInt32(obj["VerticalResolution"]);
+                    if (!resolutions.Any(r => r.Width == width && r.Height == height))
+                        resolutions.Add(new Resolution { Width = width, Height = height });
+                }
+            }
+            return resolutions;
         }
         #endregion
         #endregion

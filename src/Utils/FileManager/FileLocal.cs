@@ -6,7 +6,8 @@ using Launcher.Models;
 using Launcher.Models.Common;
 using Launcher.Utils.Database;
 using Launcher.ZIPLib;
-using Launcher.ZIPLib.Zip;
+using Ionic.Zip;
+using Ionic.Zlib;
 
 namespace Launcher.Utils.FileManager
 {
@@ -421,7 +422,7 @@ namespace Launcher.Utils.FileManager
                                 using (var zipFile = ZipFile.Read(filePath))
                                 {
 
-                                    foreach (var zipEntry in zipFile)
+                                    foreach (var zipEntry in zipFile.ToList())
                                     {
 
                                         var resultPath = Path.Combine(pathFile, zipEntry.FileName);

@@ -1,0 +1,24 @@
+using System;
+using System.Windows.Input;
+
+namespace Launcher.ViewModels.Base
+{
+    /// <summary>
+    /// A view model command that runs an action with the command parameter.
+    /// </summary>
+    public class RelayCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+
+        public RelayCommand(Action<object> execute)
+        {
+            _execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter) => _execute(parameter);
+    }
+}
