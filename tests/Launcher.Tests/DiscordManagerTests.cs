@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using Launcher.Utils;
 using Newtonsoft.Json.Linq;
@@ -22,7 +21,7 @@ namespace Launcher.Tests
         [Fact]
         public void LauncherAndGameStatesReachDiscord()
         {
-            string runtimeDir = Path.GetDirectoryName(TestSupport.NewLauncherFolder() + "/");
+            string runtimeDir = TestSupport.NewLauncherFolder();
             Environment.SetEnvironmentVariable("XDG_RUNTIME_DIR", runtimeDir);
             Process stub = TestSupport.StartStub("discord_ipc.py", "", runtimeDir);
             try
