@@ -7,7 +7,7 @@ namespace Launcher.Utils
     /// </summary>
     internal static class LauncherManager
     {
-        public static ObservableCollection<Models.AccountList> AccountList { get; set; } = new ObservableCollection<Models.AccountList>();
+        public static ObservableCollection<Models.AccountList> AccountList { get; set; }
         public static AccountManager AccountManager { get; set; }
         public static Models.AccountList MasterAccount { get; set; } = new Models.AccountList();
         public static HWID HWID { get; set; }

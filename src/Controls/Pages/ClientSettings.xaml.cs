@@ -9,7 +9,7 @@ namespace Launcher.Controls.Pages
     public partial class ClientSettings : UserControl
     {
         /// <summary>
-        /// Loads the XAML, which holds only an empty grid.
+        /// Loads the XAML: the video card, the resolutions and the window mode of R2.cfg.
         /// </summary>
         public ClientSettings()
         {

@@ -4,7 +4,7 @@ namespace Launcher.Controls.Pages
     public partial class Debug : UserControl
     {
         /// <summary>
-        /// InitializeComponent builds the page from XAML, which holds only an empty grid.
+        /// InitializeComponent builds the page from XAML: the launcher log and the device list.
         /// </summary>
         public Debug()
         {
