@@ -41,6 +41,7 @@ namespace Launcher.ViewModels {
                 }
             }));
             ReplayCheckingClient = FastResyncClient;
+            CopyClient = new RelayCommand(o => RunCheck(file => file.CopyClient()));
             NavigationLink = new RelayCommand(o => System.Diagnostics.Process.Start(o.ToString()));
             SocialLink = NavigationLink;
             NewsOpenInBrowser = NavigationLink;
@@ -63,7 +64,9 @@ namespace Launcher.ViewModels {
             });
             OpenClientSettings = new RelayCommand(o => {
                 Dictionary<string, string> settings = ClientSettings.GetSettings();
-                NameVideocard = ClientSettings.GetVideocards().FirstOrDefault(card => card.Code == settings["videocard"])?.Name ?? settings["videocard"];
+                List<Videocard> videocards = ClientSettings.GetVideocards();
+                _videocard = videocards.FirstOrDefault(card => card.Code == settings["videocard"]) ?? videocards.First();
+                NameVideocard = _videocard.Name;
                 ClientSettingResolutionList = GetResolutions();
                 ClientSettingResolution = ClientSettingResolutionList.FirstOrDefault(r => r.Width.ToString() == settings["width"] && r.Height.ToString() == settings["height"]);
                 ClientSettingWindowMode = settings["windowmode"] == "1";
@@ -91,6 +94,7 @@ namespace Launcher.ViewModels {
                     settings["height"] = ClientSettingResolution.Height.ToString();
                 }
                 settings["windowmode"] = ClientSettingWindowMode ? "1" : "0";
+                settings["videocard"] = _videocard.Code;
                 ClientSettings.SetSettings(settings);
                 Navigation.Navigate(null);
             });
@@ -134,6 +138,11 @@ namespace Launcher.ViewModels {
             set => SetProperty(ref _nameVideocard, value);
         }
         private string _nameVideocard = "";
+
+        /// <summary>
+        /// Видеокарта, показанная в настройках клиента
+        /// </summary>
+        private Videocard _videocard;
 
         /// <summary>
         /// Разрешение из R2.cfg
@@ -859,6 +868,11 @@ namespace Launcher.ViewModels {
         /// Команда для быстрой проверки файлов
         /// </summary>
         public ICommand FastResyncClient { get; set; } = null;
+
+        /// <summary>
+        /// Команда для копирования PTS клиента в основной
+        /// </summary>
+        public ICommand CopyClient { get; set; } = null;
         #endregion
 
         /// <summary>
@@ -1008,7 +1022,8 @@ namespace Launcher.ViewModels {
 
         /// <summary>
         /// Runs a check of the client files on a worker thread, showing its progress layer; when it
-        /// ends without failing, the start layer is shown, otherwise the replay layer.
+        /// ends without failing, the start layer is shown and R2.cfg is checked (a video card this
+        /// machine lacks opens the client settings), otherwise the replay layer.
         /// </summary>
         private void RunCheck(Action<FileLocal> check) {
             var file = new FileLocal();
@@ -1026,6 +1041,8 @@ namespace Launcher.ViewModels {
                     LayoutStartClient = Visibility.Visible;
                 }
                 ButtonPlaygameEnabled = true;
+                if (LayoutStartClient == Visibility.Visible && !ClientSettings.IsValidSettings())
+                    OpenClientSettings.Execute(null);
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
