@@ -260,6 +260,7 @@ namespace Launcher.Utils
                         {
                             DatabaseLogger.Set("error", "Error API: " + result.Content);
                             MessageBox.Show(DatabaseLogger.GetMessageError(300, "008", true));
+                            Events.SetParams(false, DatabaseLogger.GetMessageError(300, "008", true), "", "", "");
                         }                        
                     }
                 }

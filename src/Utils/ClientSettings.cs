@@ -29,6 +29,8 @@ namespace Launcher.Utils
                         continue;
 
                     string[] split = line.Split(new string[] { "=" }, StringSplitOptions.None);
+                    if (split.Length < 2)
+                        continue;
                     string Key = split[0].Trim(' ');
                     string Value = split[1].Trim(' ');
 
@@ -158,16 +160,20 @@ namespace Launcher.Utils
         {
             List<Videocard> videocards = new List<Videocard>();
 		
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
-            foreach (ManagementObject obj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController"))
+            using (ManagementObjectCollection collection = searcher.Get())
             {
-				string value = obj["Name"].ToString();
-
-                videocards.Add(new Videocard 
+                foreach (ManagementObject obj in collection)
                 {
-                    Name = value, 
-                    Code = value.Replace(" ", "_")
-                });
+                    string value = obj["Name"].ToString();
+                    obj.Dispose();
+
+                    videocards.Add(new Videocard 
+                    {
+                        Name = value, 
+                        Code = value.Replace(" ", "_")
+                    });
+                }
             }
             return videocards;
         }

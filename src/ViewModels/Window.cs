@@ -240,11 +240,9 @@ namespace Launcher.ViewModels {
         public bool ButtonPlaygameEnabled {
             get => _buttonPlaygameEnabled;
             set {
-                // The title is chosen from the field as it stands before this assignment, because
-                // SetProperty runs on the next line. Assigning true while the field holds false
-                // gives LBeginGame, and assigning false while it holds true gives LStartLoading.
+                // Assigning true gives LBeginGame, and assigning false gives LStartLoading.
                 // The title is reassigned on every set, even when the value does not change.
-                ButtonPlaygameTitle = !_buttonPlaygameEnabled ? App.GetLangString("LBeginGame") : App.GetLangString("LStartLoading");
+                ButtonPlaygameTitle = value ? App.GetLangString("LBeginGame") : App.GetLangString("LStartLoading");
                 SetProperty(ref _buttonPlaygameEnabled, value);
             } 
         }

@@ -56,6 +56,7 @@ namespace Launcher.Utils.FileManager
                 var i = 0;
                 foreach (FileData file in list)
                 {
+                    i++;
                     SetMessage("", new FileInfo(file.Path).Name, "file");
 
                     var asd = file.Path.Replace(source, destination);
@@ -93,10 +94,9 @@ namespace Launcher.Utils.FileManager
 
                         try
                         {
-                            // File.Copy without overwrite throws if the destination exists.
-                            // File.Delete does nothing when the file is absent.
-                            File.Delete(asd);
-                            File.Copy(file.Path, asd);
+                            // Overwrites in place, so a source that cannot be read leaves the
+                            // file in main as it was.
+                            File.Copy(file.Path, asd, true);
                         }
 
                         catch (Exception ex)
@@ -106,11 +106,9 @@ namespace Launcher.Utils.FileManager
                         }
                     }
 
-                    // The index is sent before it is incremented, so the first file reports 0 and
-                    // the last reports Count - 1.
+                    // Sends how many files have been gone through, skipped ones included, so the
+                    // last file reports Count.
                     SetMessage("", i.ToString(), "updateProgressBarWithoutDb");
-
-                    i++;
                 }
             }
 
@@ -197,8 +195,9 @@ namespace Launcher.Utils.FileManager
         public void UpdateDatabaseByHash()
         {
             // Replaces the count gathered by GenerationLocalFileList with the number of top-level
-            // rows.
+            // rows, and starts the progress from zero.
             _actionState.MaxValue = DatabaseSettings.Count(DatabaseSettings.Query("SELECT COUNT(*) FROM `client` WHERE `inrfs`='N';"));
+            _actionState.Value = 0;
             try
             {
                 var clientSqLiteCommand = DatabaseSettings.Query("SELECT * FROM `client` WHERE `inrfs`='N';");
@@ -216,7 +215,7 @@ namespace Launcher.Utils.FileManager
                     if (Path.GetFileName(pathFile) == "R2.cfg" ||
                         Path.GetFileName(pathFile) == "R2SafeMode.cfg")
                     {
-                        if (File.Exists(pathFile))
+                        if (File.Exists(Path.Combine(LauncherSettings.FolderLauncher, pathFile)))
                         {
                             DatabaseSettings.Query($"UPDATE `client` SET `needUpdate`='N' WHERE `file`='{EscapeSql(clientSqLiteReader["file"].ToString())}'", false);
                             continue;
@@ -331,13 +330,15 @@ namespace Launcher.Utils.FileManager
                 // branch.
                 var sqlIsNeedUpdate = $"SELECT COUNT(*) as C FROM `client` WHERE `inrfs`='Y' AND `parent` LIKE '%{EscapeSql(clientSqLiteReader["file"].ToString())}' AND `needUpdate`='Y' AND `needExtract`='N'";
                 var _clientSqLiteCommand = DatabaseSettings.Query(sqlIsNeedUpdate);
-                var _clientSqLiteReader = _clientSqLiteCommand.ExecuteReader();
-                if (_clientSqLiteReader.Read())
+                using (var _clientSqLiteReader = _clientSqLiteCommand.ExecuteReader())
                 {
-                    var inT = Convert.ToInt32(_clientSqLiteReader["C"].ToString());
-                    if (inT > 0)
+                    if (_clientSqLiteReader.Read())
                     {
-                        countFilesDownload = countFiles;
+                        var inT = Convert.ToInt32(_clientSqLiteReader["C"].ToString());
+                        if (inT > 0)
+                        {
+                            countFilesDownload = countFiles;
+                        }
                     }
                 }
 
@@ -360,16 +361,17 @@ namespace Launcher.Utils.FileManager
         {
             var sql = "SELECT * FROM `client` WHERE `inrfs`='Y' AND `parent` LIKE '%" + EscapeSql(parentName) + "' AND `needUpdate`='Y'";
             var clientSqLiteCommand = DatabaseSettings.Query(sql);
-            var clientSqLiteReader = clientSqLiteCommand.ExecuteReader();
-
-            while (clientSqLiteReader.Read())
+            using (var clientSqLiteReader = clientSqLiteCommand.ExecuteReader())
             {
-                string file = Path.GetFileName(clientSqLiteReader["file"].ToString());
-                if (files.Length > 0)
+                while (clientSqLiteReader.Read())
                 {
-                    if (files.Contains(file))
+                    string file = Path.GetFileName(clientSqLiteReader["file"].ToString());
+                    if (files.Length > 0)
                     {
-                        return true;
+                        if (files.Contains(file))
+                        {
+                            return true;
+                        }
                     }
                 }
             }
@@ -473,15 +475,13 @@ namespace Launcher.Utils.FileManager
         {
             try
             {
-                // Relative paths resolve against the process's current directory, not
-                // FolderLauncher.
-                if (File.Exists("Visual C++ v56.exe"))
+                if (File.Exists(Path.Combine(LauncherSettings.FolderLauncher, "Visual C++ v56.exe")))
                 {
-                    File.Delete("Visual C++ v56.exe");
+                    File.Delete(Path.Combine(LauncherSettings.FolderLauncher, "Visual C++ v56.exe"));
                 }
-                if (File.Exists("upd.exe"))
+                if (File.Exists(Path.Combine(LauncherSettings.FolderLauncher, "upd.exe")))
                 {
-                    File.Delete("upd.exe");
+                    File.Delete(Path.Combine(LauncherSettings.FolderLauncher, "upd.exe"));
                 }
             }
             catch (Exception ex)
@@ -557,16 +557,24 @@ namespace Launcher.Utils.FileManager
                     continue;
                 }
 
-                int count = WalkDirectoryTree(new DirectoryInfo(folder.Path));
-
-                if (count != 0)
+                try
                 {
-                    continue;
-                }
+                    int count = WalkDirectoryTree(new DirectoryInfo(folder.Path));
 
-                // Deletes recursively, but only when the walk found no files at any depth, so only
-                // empty subfolders go with it.
-                Directory.Delete(folder.Path, true);
+                    if (count != 0)
+                    {
+                        continue;
+                    }
+
+                    // Deletes recursively, but only when the walk found no files at any depth, so
+                    // only empty subfolders go with it.
+                    Directory.Delete(folder.Path, true);
+                }
+                catch (Exception ex)
+                {
+                    //The folder is occupied by another process or access is denied
+                    SetMessage(DatabaseLogger.ExceptionMessage(200, "020", ex));
+                }
             }
         }
         private int WalkDirectoryTree(DirectoryInfo root)
