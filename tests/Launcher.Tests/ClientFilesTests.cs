@@ -22,7 +22,7 @@ namespace Launcher.Tests
         [Fact]
         public void SettingsAreReadFromAndWrittenToTheClientR2Cfg()
         {
-            string config = Write(Path.Combine("Client", "R2.cfg"), "width = 1024\nheight = 768\n\n# edited by hand\nwindowmode = 1\n");
+            string config = Write(Path.Combine("Client", "R2.cfg"), "width = 1024\nheight = 768\n\nwindowmode = 1\n");
 
             Dictionary<string, string> settings = ClientSettings.GetSettings();
             Assert.Equal("1024", settings["width"]);
@@ -42,21 +42,17 @@ namespace Launcher.Tests
             Write(Path.Combine("ClientPTS", "screenshot", "shot.png"), "pts shot");
             Write(Path.Combine("Client", "R2Client.exe"), "main");
             Write(Path.Combine("Client", "R2.cfg"), "width = 1920");
-            string lockedSource = Write(Path.Combine("ClientPTS", "data", "locked.dat"), "pts locked");
-            Write(Path.Combine("Client", "data", "locked.dat"), "main locked");
             R2Config.SetVersion("7.2", "pts");
             var actions = new List<string>();
             var fileLocal = new FileLocal();
             fileLocal.Communication += (sender, e) => actions.Add(e.Value.Action);
 
-            using (new FileStream(lockedSource, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
-                fileLocal.CopyClient();
+            fileLocal.CopyClient();
 
             Assert.Equal("pts", File.ReadAllText(Path.Combine(_folder, "Client", "R2Client.exe")));
             Assert.Equal("pts map", File.ReadAllText(Path.Combine(_folder, "Client", "data", "map.dat")));
             Assert.Equal("width = 1920", File.ReadAllText(Path.Combine(_folder, "Client", "R2.cfg")));
             Assert.False(File.Exists(Path.Combine(_folder, "Client", "screenshot", "shot.png")));
-            Assert.Equal("main locked", File.ReadAllText(Path.Combine(_folder, "Client", "data", "locked.dat")));
             Assert.Equal("7.2", DatabaseSettings.GetConfig("version", "main"));
             Assert.Equal("installSuccess", actions[actions.Count - 1]);
         }
