@@ -48,8 +48,8 @@ namespace Launcher.Utils.FileManager
 
             // Process the list of files found in the directory.
 
-            var di = new DirectoryInfo(source);
-            ScanDirectory(di, ref list);
+            var sourceDirectory = new DirectoryInfo(source);
+            ScanDirectory(sourceDirectory, ref list);
             SetMessage("", list.Count.ToString(), "updateTotalProgressBarWithoutDb");
             if (list.Count > 0)
             {
@@ -59,8 +59,8 @@ namespace Launcher.Utils.FileManager
                     i++;
                     SetMessage("", new FileInfo(file.Path).Name, "file");
 
-                    var asd = file.Path.Replace(source, destination);
-                    var directory = Path.GetDirectoryName(asd);
+                    var destinationPath = file.Path.Replace(source, destination);
+                    var directory = Path.GetDirectoryName(destinationPath);
 
                     if (directory != null)
                     {
@@ -69,23 +69,23 @@ namespace Launcher.Utils.FileManager
                             Directory.CreateDirectory(directory);
                         }
 
-                        var GG = new FileInfo(file.Path);
+                        var fileInfo = new FileInfo(file.Path);
 
                         // These files are not overwritten in main.
-                        if (GG.Name == "R2.cfg" || GG.Name == "rgc.auth" || GG.Name == "lang.cfg" || GG.Name == "CrashLog.txt" ||
-                            GG.Name == "CrashReport.dmp" || GG.Name == "R2SafeMode.cfg")
+                        if (fileInfo.Name == "R2.cfg" || fileInfo.Name == "rgc.auth" || fileInfo.Name == "lang.cfg" || fileInfo.Name == "CrashLog.txt" ||
+                            fileInfo.Name == "CrashReport.dmp" || fileInfo.Name == "R2SafeMode.cfg")
                         {
                             continue;
                         }
                         else
                         {
-                            if (GG.DirectoryName != null)
+                            if (fileInfo.DirectoryName != null)
                             {
-                                var di23 = new DirectoryInfo(GG.DirectoryName);
+                                var parentDirectory = new DirectoryInfo(fileInfo.DirectoryName);
                                 // Only the file's immediate parent folder name is checked, so
                                 // files in folders nested below these are still copied.
-                                if (di23.Name == "Weber_log" || di23.Name == "gmark" || di23.Name == "smark" || di23.Name == "screenshot" ||
-                                    di23.Name == "env")
+                                if (parentDirectory.Name == "Weber_log" || parentDirectory.Name == "gmark" || parentDirectory.Name == "smark" || parentDirectory.Name == "screenshot" ||
+                                    parentDirectory.Name == "env")
                                 {
                                     continue;
                                 }
@@ -96,7 +96,7 @@ namespace Launcher.Utils.FileManager
                         {
                             // Overwrites in place, so a source that cannot be read leaves the
                             // file in main as it was.
-                            File.Copy(file.Path, asd, true);
+                            File.Copy(file.Path, destinationPath, true);
                         }
 
                         catch (Exception ex)
@@ -319,7 +319,7 @@ namespace Launcher.Utils.FileManager
                 // archive as outdated.
                 if (countFilesDownload > 0 && fileName == "gui.rfs")
                 {
-                    if (IsNeedUpdareParent("gui.rfs", new string[] { "LangPack.tsv", "LangPaRU.tsv", "LangPaKR.tsv" }))
+                    if (IsNeedUpdateParent("gui.rfs", new string[] { "LangPack.tsv", "LangPaRU.tsv", "LangPaKR.tsv" }))
                     {
                         countFilesDownload = countFiles;
                     }
@@ -329,13 +329,13 @@ namespace Launcher.Utils.FileManager
                 // needs update but has needExtract='N' forces the whole archive down the first
                 // branch.
                 var sqlIsNeedUpdate = $"SELECT COUNT(*) as C FROM `client` WHERE `inrfs`='Y' AND `parent` LIKE '%{EscapeSql(clientSqLiteReader["file"].ToString())}' AND `needUpdate`='Y' AND `needExtract`='N'";
-                var _clientSqLiteCommand = DatabaseSettings.Query(sqlIsNeedUpdate);
-                using (var _clientSqLiteReader = _clientSqLiteCommand.ExecuteReader())
+                var countSqLiteCommand = DatabaseSettings.Query(sqlIsNeedUpdate);
+                using (var countSqLiteReader = countSqLiteCommand.ExecuteReader())
                 {
-                    if (_clientSqLiteReader.Read())
+                    if (countSqLiteReader.Read())
                     {
-                        var inT = Convert.ToInt32(_clientSqLiteReader["C"].ToString());
-                        if (inT > 0)
+                        var countNeedUpdate = Convert.ToInt32(countSqLiteReader["C"].ToString());
+                        if (countNeedUpdate > 0)
                         {
                             countFilesDownload = countFiles;
                         }
@@ -357,7 +357,7 @@ namespace Launcher.Utils.FileManager
         /// Returns true on the first child of a matching parent that needs update and whose file
         /// name is in files. An empty files array always gives false.
         /// </summary>
-        private bool IsNeedUpdareParent(string parentName, string[] files)
+        private bool IsNeedUpdateParent(string parentName, string[] files)
         {
             var sql = "SELECT * FROM `client` WHERE `inrfs`='Y' AND `parent` LIKE '%" + EscapeSql(parentName) + "' AND `needUpdate`='Y'";
             var clientSqLiteCommand = DatabaseSettings.Query(sql);
@@ -527,14 +527,14 @@ namespace Launcher.Utils.FileManager
                     {
                         // Seconds since the Unix epoch in UTC. Converting first keeps the local
                         // time zone out of the value, e.g. 1970-01-02 00:00 UTC gives 86400.
-                        var inS = (long)(zipEntry.LastModified.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+                        var lastModified = (long)(zipEntry.LastModified.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
                         var fileBuffer = new FileBuffer
                         {
                             File = zipEntry.FileName,
                             Size = Convert.ToInt64(zipEntry.UncompressedSize),
                             FilePath = Path.Combine(path, zipEntry.FileName),
                             Hash = $"{zipEntry.Crc:x}",
-                            LastModified = inS
+                            LastModified = lastModified
                         };
                         DatabaseSettings.AddInRFSBuffer(path, fileBuffer);
                     }
