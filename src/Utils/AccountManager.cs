@@ -107,22 +107,22 @@ namespace Launcher.Utils
 
                 foreach (string Login in Values)
                 {
-                    object Registrys = DorvaBexRegistry.GetValue(Login);
-                    if (Registrys == null)
+                    object RegistryValue = DorvaBexRegistry.GetValue(Login);
+                    if (RegistryValue == null)
                         continue;
 
-                    string RegistryString = Registrys.ToString();
+                    string RegistryString = RegistryValue.ToString();
 
-                    string[] expl = RegistryString.Split('|');
-                    if (expl.Length < 2)
+                    string[] TokenParts = RegistryString.Split('|');
+                    if (TokenParts.Length < 2)
                     {
                         throw new Exception("Error struct token");
                     }
                     LauncherManager.AccountList.Insert(0, new Models.AccountList()
                     {
                         Login = Login,
-                        Token = expl[0],
-                        Default = expl[1]
+                        Token = TokenParts[0],
+                        Default = TokenParts[1]
                     });
                 }
             }
@@ -136,11 +136,11 @@ namespace Launcher.Utils
         private string GetRegistryAccounts(string Login)
         {
             string regAccounts = "";
-            object Registrys = DorvaBexRegistry.GetValue(Login);
+            object RegistryValue = DorvaBexRegistry.GetValue(Login);
 
-            if (Registrys != null)
+            if (RegistryValue != null)
             {
-                regAccounts = Registrys.ToString();
+                regAccounts = RegistryValue.ToString();
             }
 
             return regAccounts;
