@@ -531,7 +531,7 @@ namespace Launcher.Utils.FileManager
                         var fileBuffer = new FileBuffer
                         {
                             File = zipEntry.FileName,
-                            Size = Convert.ToInt64(zipEntry.UncompressedSize),
+                            Size = zipEntry.UncompressedSize,
                             FilePath = Path.Combine(path, zipEntry.FileName),
                             Hash = $"{zipEntry.Crc:x}",
                             LastModified = lastModified
@@ -647,7 +647,7 @@ namespace Launcher.Utils.FileManager
             if (itemsDirectory == null) return;
             foreach (var subDir in itemsDirectory)
             {
-                ScanDirectory(new DirectoryInfo(subDir.FullName), ref files);
+                ScanDirectory(subDir, ref files);
             }
         }
         #endregion
