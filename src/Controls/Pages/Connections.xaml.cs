@@ -4,7 +4,7 @@ namespace Launcher.Controls.Pages
     public partial class Connections : UserControl
     {
         /// <summary>
-        /// InitializeComponent loads the XAML and wires up the GameSound and GameUI boxes.
+        /// InitializeComponent loads the XAML and wires up the ClientProxyBox and FileProxyBox boxes.
         /// </summary>
         public Connections()
         {
