@@ -151,10 +151,10 @@ namespace Launcher.Utils
             return settings;
         }
 
-        private static Videocard GetVideocardName()
+        private static Videocard GetFirstVideocard()
         {
-            List<Videocard> videocard = GetVideocards();
-            return videocard.First();
+            List<Videocard> videocards = GetVideocards();
+            return videocards.First();
         }
         public static List<Videocard> GetVideocards()
         {
@@ -179,7 +179,7 @@ namespace Launcher.Utils
         }
         private static string GetVideocardCode()
         {
-            string value = GetVideocardName().Name;
+            string value = GetFirstVideocard().Name;
             return value.Replace(" ", "_");
         }
     }
